@@ -43,13 +43,15 @@ static void Round()
     attack.Start(player, player.m_rightItem);
     Console.WriteLine($"Fire Nova started: range {attack.m_attackRange}, origin '{attack.m_attackOriginJoint}'; the sword's stay {nova.m_attackRange}, {nova.m_attackOriginJoint}");
     attack.Update();
-    Console.WriteLine($"  {attack.m_startEffectInstances.Single().name} scale {attack.m_startEffectInstances.Single().transform.localScale}");
+    var visual = attack.m_startEffectInstances.Single();
+    Console.WriteLine($"  {visual.name} scale {visual.transform.localScale}");
     var aoe = attack.m_projectileInstance!.GetComponent<Aoe>()!;
     player.transform.position = new Vector3(10f, 0f, 0f);
     Console.WriteLine($"  {aoe.gameObject.name}: attached {aoe.m_attachToCaster}, components {string.Join(" ", aoe.gameObject.GetComponentsInChildren<Component>(true).Select(c => c.GetType().Name))}, radius {aoe.m_radius}, at {aoe.transform.position} with the player at {player.transform.position}");
     var explosion = aoe.m_initiateEffectInstances.Single();
     var prefab = ZNetScene.instance!.GetPrefab("fx_fireball_staff_explosion")!;
-    Console.WriteLine($"  initiate effect: {aoe.m_initiateEffect.m_effectPrefabs.Single().m_prefab?.name} enabled {aoe.m_initiateEffect.m_effectPrefabs.Single().m_enabled}");
+    var initiate = aoe.m_initiateEffect.m_effectPrefabs.Single();
+    Console.WriteLine($"  initiate effect: {initiate.m_prefab?.name} enabled {initiate.m_enabled}");
     foreach (var (made, original) in explosion.GetComponentsInChildren<ParticleSystem>(true).Zip(prefab.GetComponentsInChildren<ParticleSystem>(true)))
     {
         Console.WriteLine($"  {explosion.name}/{made.gameObject.name} alpha: start and live {Alphas(made)}; prefab {Alphas(original)}");

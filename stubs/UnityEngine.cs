@@ -60,7 +60,7 @@ namespace UnityEngine
         internal GameObject Copy(string copyName)
         {
             var copy = new GameObject(copyName);
-            copy.transform.localPosition = transform.localPosition;
+            copy.transform.position = transform.position;
             copy.transform.localScale = transform.localScale;
             foreach (var component in m_components)
             {
