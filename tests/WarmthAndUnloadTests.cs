@@ -28,7 +28,6 @@ public class WarmthAndUnloadTests
     [Fact]
     public void UnloadStopsThePatchesAndTheSyncAndALoadPatchesAgain()
     {
-        Host.Wake();
         try
         {
             Object.Destroy(Host.BepInEx);
